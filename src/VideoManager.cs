@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.Sockets;
+using CALTETIX.Softphone.DataMeeting.Common;
 using CALTETIX.Rtc.RtcApSdk;
 using CALTETIX.Rtc.RtcLoggingNet;
 
