@@ -62,7 +62,7 @@ public class VideoManagerTests : IDisposable
         Assert.Equal("LOGIN S G", _fromServer.ReadLine());
     }
 
-    private string WaitForLog(string text)
+    private void WaitForLog(string text)
     {
         string log = "";
         for (int i = 0; i < 100 && !log.Contains(text); i++, Thread.Sleep(100))
@@ -73,7 +73,6 @@ public class VideoManagerTests : IDisposable
             }
         }
         Assert.Contains(text, log);
-        return log;
     }
 
     [Fact]
