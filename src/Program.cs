@@ -30,8 +30,7 @@ namespace CALTETIX.Softphone.DataMeeting.Video
             // these calls come before the form is built.
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            VideoManagerForm inForm = new VideoManagerForm(startArg);
-            Application.Run(inForm);
+            Application.Run(new VideoManagerForm(startArg));
         }
     }
 }

@@ -106,12 +106,9 @@ namespace CALTETIX.Softphone.DataMeeting.Video
         /// <param name="commandID"></param>
         /// <param name="receiveData"></param>
         protected override void GMReceive(int commandID, byte[] receiveData)
-        { 
-               string m_strBuf;
-             
-               // Manager messages are only logged; their content does not change any state.
-               m_strBuf = String.Format("GMReceive Command:[{0}]", commandID);
-               _loggingNet.Debug(m_strBuf);   
+        {
+            // Manager messages are only logged; their content does not change any state.
+            _loggingNet.Debug(String.Format("GMReceive Command:[{0}]", commandID));
         }
 
     }
