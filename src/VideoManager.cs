@@ -154,9 +154,9 @@ namespace CALTETIX.Softphone.DataMeeting.Video
             else
             {
                 videoInfo = new VideoInfo();
-                videoInfo.PhoneNo = phoneNo; ;
+                videoInfo.PhoneNo = phoneNo;
                 videoInfo.Port = port;
-                videoInfo.SSRC = _lastSSRC; ;
+                videoInfo.SSRC = _lastSSRC;
 
                 // Add runs before the increment, so the participant gets the value as it was
                 // before this call.
